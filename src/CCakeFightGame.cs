@@ -28,7 +28,7 @@ namespace Pajamorama
 
         public CCakeFightGame()
         {
-            // Trial simulation is off, so the game runs as the full version.
+            // Trial simulation is off; the Guide reports trial mode until the game is bought.
             Guide.SimulateTrialMode = false;
 
 
@@ -51,12 +51,12 @@ namespace Pajamorama
             Components.Add(new GamerServicesComponent(this));
             Components.Add(m_Messages);
 
-            // Screens stack in the order added, so the main menu sits above the background and
+            // Screens stack in the order added, so the start screen sits above the background and
             // block screens.
             m_ScreenManager.AddScreen(new CBlockScreen(), null);
             m_ScreenManager.AddScreen(new CBackgroundScreen(), null);
  
-            m_ScreenManager.AddScreen(new CMainMenuScreen(), null);
+            m_ScreenManager.AddScreen(new CStartScreen(), null);
 
             // Invites can arrive at any time and are passed to the screen manager.
             NetworkSession.InviteAccepted +=

@@ -160,7 +160,7 @@ namespace Pajamorama
 
                 switch (packetType)
                 {
-                    case(EPacketTypes.GameStart):
+                    case(EPacketTypes.RematchStart):
                         {
                             // A local session gets no packets from another machine, so this
                             // applies only online.

@@ -254,11 +254,11 @@ namespace Pajamorama
                 }
             }
 
-            // If the session is in its creating state,
+            // If the session is back in its lobby state,
             // go back to the main menu
-            if (!IsExiting && m_rNetworkSession.SessionState == NetworkSessionState.Creating)
+            if (!IsExiting && m_rNetworkSession.SessionState == NetworkSessionState.Lobby)
             {
-                // A session back in its Creating state means this match has ended, so the screen
+                // A session back in its Lobby state means this match has ended, so the screen
                 // returns to the menu and lobby.
                 CLoadingScreen.Load(ScreenManager, true, null, new CBlockScreen(),
                                     new CBackgroundScreen(), new CMainMenuScreen(), new LobbyScreen(m_rNetworkSession));

@@ -103,7 +103,7 @@ namespace Pajamorama
 
         public override void Draw(GameTime gameTime)
         {
-            // Dims to two thirds of the transition alpha, e.g. 255 * 2 / 3 = 170, so the game
+            // Dims to two thirds of the transition alpha, e.g. 1 * 2 / 3 = 0.67, so the game
             // stays faintly visible.
             ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3);
             base.Draw(gameTime);
