@@ -207,7 +207,8 @@ internal class CAIBrain
     /// <summary>True when a platform lies under the character.</summary>
     internal static bool IsOverGround(CCharacter c, CBoard board)
     {
-        return IsOverGround(c.Position, board);
+        // A fighter still standing on an edge counts, though its centre is past it.
+        return c.OnGround || IsOverGround(c.Position, board);
     }
 
     private static bool IsOverGround(Vector2 at, CBoard board)

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -82,6 +83,39 @@ namespace Tests.Game
             Frames(2);
             Input.m_Keys = new Keys[0];
             Frames(40);
+        }
+
+        /// <summary>Presses and releases a button on a scripted pad.</summary>
+        public void Pad(CScriptedInput input, PlayerIndex player, Buttons button)
+        {
+            input.m_Pads[(int)player] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, button);
+            Frames(2);
+            input.m_Pads[(int)player] = new GamePadState();
+            Frames(40);
+        }
+
+        /// <summary>A second screen manager in this game, as another machine's screens.</summary>
+        public CScreenManager AddScreenManager(CScriptedInput input)
+        {
+            CScreenManager rManager = new CScreenManager(this);
+            Components.Add(rManager);
+            rManager.m_Input = input;
+            return rManager;
+        }
+
+        /// <summary>True when Exit has been asked for.</summary>
+        public bool ExitRequested
+        {
+            get { return (bool)typeof(Microsoft.Xna.Framework.Game).GetField("_shouldExit", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this); }
+        }
+
+        /// <summary>A private or protected field or property of a screen.</summary>
+        public static T Get<T>(object o, string name, Type type = null)
+        {
+            type = type ?? o.GetType();
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            FieldInfo field = type.GetField(name, flags);
+            return (T)(field != null ? field.GetValue(o) : type.GetProperty(name, flags).GetValue(o));
         }
 
         /// <summary>Runs frames until the condition holds; false after maxFrames.</summary>
