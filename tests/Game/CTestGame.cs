@@ -4,6 +4,7 @@ using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Net;
 using MenuLib;
 using Pajamorama;
 using SPFLib;
@@ -37,12 +38,19 @@ namespace Tests.Game
     /// </summary>
     class CTestGame : CCakeFightGame
     {
+        // Field initialisers run before the game's constructor, which subscribes to invites.
+        bool m_bGuideReset = Reset();
         public CScriptedInput Input = new CScriptedInput();
         TimeSpan m_Total;
 
-        public CTestGame()
+        static bool Reset()
         {
             Guide.Reset();
+            return true;
+        }
+
+        public CTestGame()
+        {
             RunOneFrame();
             Screens.m_Input = Input;
         }
@@ -76,13 +84,23 @@ namespace Tests.Game
             }
         }
 
+        /// <summary>Runs 40 frames in real time enough for packets to cross the loopback.</summary>
+        void Settle()
+        {
+            for (int i = 0; i < 40; i++)
+            {
+                Frames(1);
+                System.Threading.Thread.Sleep(1);
+            }
+        }
+
         /// <summary>Presses and releases keys, then lets the screens settle.</summary>
         public void Press(params Keys[] keys)
         {
             Input.m_Keys = keys;
             Frames(2);
             Input.m_Keys = new Keys[0];
-            Frames(40);
+            Settle();
         }
 
         /// <summary>Presses and releases a button on a scripted pad.</summary>
@@ -91,7 +109,7 @@ namespace Tests.Game
             input.m_Pads[(int)player] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, button);
             Frames(2);
             input.m_Pads[(int)player] = new GamePadState();
-            Frames(40);
+            Settle();
         }
 
         /// <summary>A second screen manager in this game, as another machine's screens.</summary>
@@ -101,6 +119,14 @@ namespace Tests.Game
             Components.Add(rManager);
             rManager.m_Input = input;
             return rManager;
+        }
+
+        /// <summary>Leaves every session the game's screen managers hold, so the port is free.</summary>
+        protected override void Dispose(bool disposing)
+        {
+            foreach (NetworkSessionComponent rComponent in Components.OfType<NetworkSessionComponent>().ToList())
+                Get<NetworkSession>(rComponent, "m_NetworkSession").Dispose();
+            base.Dispose(disposing);
         }
 
         /// <summary>True when Exit has been asked for.</summary>
@@ -126,6 +152,7 @@ namespace Tests.Game
                 if (condition())
                     return true;
                 Frames(10);
+                System.Threading.Thread.Sleep(1);
             }
             return condition();
         }

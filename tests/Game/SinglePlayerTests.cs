@@ -58,8 +58,7 @@ namespace Tests.Game
                 // The player stands still; the AI knocks him off until his stocks are gone.
                 CSPFDonkey rEngine = CTestGame.Get<CSPFDonkey>(game.Top, "m_Engine");
                 Assert.Equal(2, rEngine.Players.Count);
-                bool bOver = game.RunUntil(() => game.Top is CGameOverScreen, 60 * 400);
-                Assert.True(bOver, string.Join(", ", rEngine.Players.Select(p => p.PlayerName + " " + p.Character.Stocks + " " + p.Character.Damage + " " + p.Character.Position)) + " top " + game.Top);
+                Assert.True(game.RunUntil(() => game.Top is CGameOverScreen, 60 * 400));
                 Assert.Equal(0, rEngine.Players.First(p => p.PlayerName == "Player").Character.Stocks);
 
                 game.Press(Keys.Enter);
