@@ -145,14 +145,7 @@ namespace MenuLib
         /// <summary>Opens the marketplace for the player; an event handler for "buy" entries and boxes.</summary>
         protected void PurchaseFullVersion(object sender, CPlayerIndexEventArgs e)
         {
-            try
-            {
-                Guide.ShowMarketplace(e.PlayerIndex);
-            }
-            catch (Exception exception)
-            {
-                ScreenManager.AddScreen(new NetworkErrorScreen(exception), e.PlayerIndex);
-            }
+            Guide.ShowMarketplace(e.PlayerIndex);
         }
     }
 }

@@ -156,7 +156,7 @@ namespace MenuLib
 
         /// <summary>
         /// Plays a song over and over; the asset is an .ogg under the content folder.
-        /// Does nothing when that song already plays; a missing file or a failure is logged.
+        /// Does nothing when that song already plays.
         /// </summary>
         public void PlayMusic(string asset)
         {
@@ -165,31 +165,19 @@ namespace MenuLib
             {
                 return;
             }
-            try
+            string path = Path.Combine(AppContext.BaseDirectory, Game.Content.RootDirectory,
+                asset.Replace('\\', '/') + ".ogg");
+            Song song = Song.FromUri(asset, new Uri(Path.GetFullPath(path)));
+            MediaPlayer.Stop();
+            if (m_Song != null)
             {
-                string path = Path.Combine(AppContext.BaseDirectory, Game.Content.RootDirectory,
-                    asset.Replace('\\', '/') + ".ogg");
-                if (!File.Exists(path))
-                {
-                    Console.Error.WriteLine("MenuLib: no music file " + path);
-                    return;
-                }
-                Song song = Song.FromUri(asset, new Uri(Path.GetFullPath(path)));
-                MediaPlayer.Stop();
-                if (m_Song != null)
-                {
-                    m_Song.Dispose();
-                }
-                m_Song = song;
-                m_strMusic = asset;
-                MediaPlayer.IsRepeating = true;
-                MediaPlayer.Volume = 1f;
-                MediaPlayer.Play(song);
+                m_Song.Dispose();
             }
-            catch (Exception e)
-            {
-                Console.Error.WriteLine("MenuLib: cannot play music " + asset + ": " + e.Message);
-            }
+            m_Song = song;
+            m_strMusic = asset;
+            MediaPlayer.IsRepeating = true;
+            MediaPlayer.Volume = 1f;
+            MediaPlayer.Play(song);
         }
     }
 }

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Media;
@@ -7,7 +5,7 @@ using Microsoft.Xna.Framework.Media;
 namespace SPFLib;
 
 /// <summary>
-/// Plays XACT cues. When the files are missing or audio does not work, it stays silent.
+/// Plays XACT cues; silent while no game has loaded the banks.
 /// </summary>
 public static class CAudioManager
 {
@@ -21,28 +19,16 @@ public static class CAudioManager
     /// </summary>
     public static void Initialize(Game game, string xgsFile, string xwbFile, string xsbFile)
     {
-        try
-        {
-            m_AudioEngine = new AudioEngine(FullPath(xgsFile));
-            m_WaveBank = new WaveBank(m_AudioEngine, FullPath(xwbFile));
-            m_SoundBank = new SoundBank(m_AudioEngine, FullPath(xsbFile));
-            if (game != null)
-                game.Components.Add(new CAudioUpdater(game));
-        }
-        catch (Exception)
-        {
-            m_AudioEngine = null;
-            m_WaveBank = null;
-            m_SoundBank = null;
-        }
+        m_AudioEngine = new AudioEngine(FullPath(xgsFile));
+        m_WaveBank = new WaveBank(m_AudioEngine, FullPath(xwbFile));
+        m_SoundBank = new SoundBank(m_AudioEngine, FullPath(xsbFile));
+        game.Components.Add(new CAudioUpdater(game));
     }
 
+    /// <summary>The path relative to the application folder, with forward slashes.</summary>
     private static string FullPath(string file)
     {
-        string path = Path.Combine(AppContext.BaseDirectory, file.Replace('\\', '/'));
-        if (!File.Exists(path))
-            throw new FileNotFoundException(path);
-        return path;
+        return file.Replace('\\', '/');
     }
 
     /// <summary>Plays a cue from the sound bank; does nothing without audio.</summary>
@@ -50,40 +36,22 @@ public static class CAudioManager
     {
         if (m_SoundBank == null || string.IsNullOrEmpty(cueName))
             return;
-        try
-        {
-            m_SoundBank.PlayCue(cueName);
-        }
-        catch (Exception)
-        {
-        }
+        m_SoundBank.PlayCue(cueName);
     }
 
     /// <summary>Sets the volume of the "Music" category and of the media player.</summary>
     public static void MusicVolume(float volume)
     {
-        try
-        {
-            if (m_AudioEngine != null)
-                m_AudioEngine.GetCategory("Music").SetVolume(volume);
-            MediaPlayer.Volume = volume;
-        }
-        catch (Exception)
-        {
-        }
+        if (m_AudioEngine != null)
+            m_AudioEngine.GetCategory("Music").SetVolume(volume);
+        MediaPlayer.Volume = volume;
     }
 
     /// <summary>Lets the audio engine do its per-frame work.</summary>
     internal static void Update()
     {
-        try
-        {
-            if (m_AudioEngine != null)
-                m_AudioEngine.Update();
-        }
-        catch (Exception)
-        {
-        }
+        if (m_AudioEngine != null)
+            m_AudioEngine.Update();
     }
 
     /// <summary>Updates the audio engine once a frame.</summary>
@@ -97,6 +65,15 @@ public static class CAudioManager
         public override void Update(GameTime gameTime)
         {
             CAudioManager.Update();
+        }
+
+        /// <summary>The banks go with the game that loaded them.</summary>
+        protected override void Dispose(bool disposing)
+        {
+            m_SoundBank = null;
+            m_WaveBank = null;
+            m_AudioEngine = null;
+            base.Dispose(disposing);
         }
     }
 }
