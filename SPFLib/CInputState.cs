@@ -44,14 +44,12 @@ public class CInputState
 
     private static KeyboardState ReadKeyboard()
     {
-        try { return Keyboard.GetState(); }
-        catch (Exception) { return new KeyboardState(); }
+        return Keyboard.GetState();
     }
 
     private static GamePadState ReadGamePad(int i)
     {
-        try { return GamePad.GetState((PlayerIndex)i); }
-        catch (Exception) { return GamePadState.Default; }
+        return GamePad.GetState((PlayerIndex)i);
     }
 
     /// <summary>True if the key went down this frame, for the given player or any (null).</summary>

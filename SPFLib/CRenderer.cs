@@ -46,28 +46,14 @@ public class CRenderer
             Load(content, board.Background);
         foreach (CPlayerQueue q in players)
             Load(content, q.Character.Data.Texture);
-        try
-        {
-            m_Font = content.Load<SpriteFont>("Fonts/MenuFont");
-        }
-        catch (Exception)
-        {
-            m_Font = null;
-        }
+        m_Font = content.Load<SpriteFont>("Fonts/MenuFont");
     }
 
     private void Load(ContentManager content, string asset)
     {
         if (string.IsNullOrEmpty(asset) || m_Textures.ContainsKey(asset))
             return;
-        try
-        {
-            m_Textures[asset] = content.Load<Texture2D>(asset.Replace('\\', '/'));
-        }
-        catch (Exception)
-        {
-            m_Textures[asset] = null;
-        }
+        m_Textures[asset] = content.Load<Texture2D>(asset.Replace('\\', '/'));
     }
 
     private Texture2D Get(string asset)
