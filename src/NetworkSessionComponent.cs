@@ -56,7 +56,7 @@ namespace Pajamorama
             NetworkSessionComponent rComponent = Find(rScreenManager);
             if (rComponent != null)
                 rComponent.Close();
-            CLoadingScreen.Load(rScreenManager, false, null, new CBlockScreen(), new CBackgroundScreen(), new CMainMenuScreen());
+            ToMainMenu(rScreenManager);
         }
 
         /// <summary>
@@ -71,8 +71,7 @@ namespace Pajamorama
             {
                 NetworkSession rSession = NetworkSession.JoinInvited(new SignedInGamer[] { e.Gamer });
                 Create(rScreenManager, rSession);
-                CLoadingScreen.Load(rScreenManager, false, null, new CBlockScreen(), new CBackgroundScreen(),
-                                    new CMainMenuScreen(), new LobbyScreen(rSession));
+                ToMainMenu(rScreenManager, new LobbyScreen(rSession));
             }
             catch (Exception exception)
             {
@@ -91,8 +90,7 @@ namespace Pajamorama
             Close();
             string strMessage = e.EndReason == NetworkSessionEndReason.HostEndedSession ?
                 "The host has ended the session." : "The network session has ended.";
-            CLoadingScreen.Load(m_ScreenManager, false, null, new CBlockScreen(), new CBackgroundScreen(),
-                                new CMainMenuScreen(), new CMessageBoxScreen(strMessage, false));
+            ToMainMenu(m_ScreenManager, new CMessageBoxScreen(strMessage, false));
         }
 
         void ShowMessage(string strMessage)
@@ -109,6 +107,14 @@ namespace Pajamorama
         {
             m_NetworkSession.Dispose();
             Game.Components.Remove(this);
+        }
+
+        /// <summary>
+        /// Replaces every screen with the main menu over the attract screens, then the given one.
+        /// </summary>
+        static void ToMainMenu(CScreenManager rScreenManager, CGameScreen rOnTop = null)
+        {
+            CLoadingScreen.Load(rScreenManager, false, null, new CBlockScreen(), new CBackgroundScreen(), new CMainMenuScreen(), rOnTop);
         }
 
         static NetworkSessionComponent Find(CScreenManager rScreenManager)
