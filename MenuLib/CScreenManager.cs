@@ -88,7 +88,8 @@ namespace MenuLib
 
                 if (screen.ScreenState == EScreenState.TransitionOn || screen.ScreenState == EScreenState.Active)
                 {
-                    if (!otherScreenHasFocus)
+                    // A screen told to exit in its own update, e.g. when the session ended, takes no input.
+                    if (!otherScreenHasFocus && !screen.IsExiting && m_Screens.Contains(screen))
                     {
                         screen.HandleInput(m_Input, gameTime);
                         otherScreenHasFocus = true;

@@ -76,6 +76,19 @@ namespace Tests.Game
             Assert.True(m_Game.RunUntil(() => m_Game.Top is CCharSelectScreen && ClientTop is CCharSelectScreen, 100));
         }
 
+        /// <summary>From the lobby: both ready, both pick, the host picks a level and the match starts.</summary>
+        void StartMatch()
+        {
+            ReadyUp();
+            Client(Buttons.A);
+            m_Game.Press(Keys.Enter);
+            m_Game.Press(Keys.Enter);
+            Assert.True(m_Game.RunUntil(() => ClientTop is CLevelSelectScreen, 60));
+            m_Game.Press(Keys.Enter);
+            Assert.True(m_Game.RunUntil(() => m_Game.Top is CGameplayScreen && ClientTop is CGameplayScreen, 300));
+            m_Game.Frames(300);
+        }
+
         [Fact]
         public void SystemLinkMatchToGameOverRematchLobbyAndHostLeaving()
         {
@@ -121,9 +134,10 @@ namespace Tests.Game
                     m_Game.Press(key);
                 Assert.True(m_Game.RunUntil(() => m_Game.Top is LobbyScreen && ClientTop is LobbyScreen, 300));
 
-                // The host leaving ends the session for the client, with a message.
-                m_Game.Press(Keys.Escape);
-                m_Game.Press(Keys.Enter);
+                // The host ending the session mid-match takes the client to the main menu, with a message.
+                StartMatch();
+                foreach (Keys key in new[] { Keys.Escape, Keys.Down, Keys.Down, Keys.Enter, Keys.Enter })
+                    m_Game.Press(key);
                 Assert.True(m_Game.RunUntil(() => ClientTop is CMessageBoxScreen && m_Client.GetScreens().Any(s => s is CMainMenuScreen), 300));
                 Assert.IsType<CMainMenuScreen>(m_Game.Top);
             }
@@ -135,14 +149,7 @@ namespace Tests.Game
             using (m_Game)
             {
                 HostAndJoin(2);
-                ReadyUp();
-                Client(Buttons.A);
-                m_Game.Press(Keys.Enter);
-                m_Game.Press(Keys.Enter);
-                Assert.True(m_Game.RunUntil(() => ClientTop is CLevelSelectScreen, 60));
-                m_Game.Press(Keys.Enter);
-                Assert.True(m_Game.RunUntil(() => m_Game.Top is CGameplayScreen && ClientTop is CGameplayScreen, 300));
-                m_Game.Frames(300);
+                StartMatch();
 
                 // Leave Session, confirmed.
                 Client(Buttons.Start);
