@@ -270,11 +270,11 @@ public class CSPFDonkey
         return rPlayerQueue.Character.Stocks <= 0;
     }
 
-    /// <summary>True when at most one player has stocks left; records the winner (or a draw).</summary>
+    /// <summary>
+    /// True when at most one player has stocks left, or a lone fighter has none; records the winner (or a draw).
+    /// </summary>
     protected virtual bool CheckForWinner()
     {
-        if (m_Players.Count < 2)
-            return false;
         CPlayerQueue last = null;
         int left = 0;
         foreach (CPlayerQueue q in m_Players)
@@ -285,7 +285,7 @@ public class CSPFDonkey
                 last = q;
             }
         }
-        if (left > 1)
+        if (left > 1 || (left == 1 && m_Players.Count == 1))
             return false;
         m_bDraw = left == 0;
         m_strWinner = last != null ? last.DisplayName : "";

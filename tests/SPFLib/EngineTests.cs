@@ -95,6 +95,16 @@ namespace Tests.SPFLibTests
             Assert.True(SPF.Step(e));
             Assert.Equal(ECharacterState.Out, t.State);
             Assert.Equal("P1", e.WinnerName);
+
+            // A lone fighter's match goes on while it has stocks and ends when it is out.
+            e = SPF.Match();
+            e.Players.RemoveAt(1);
+            e.Start();
+            t = e.Players[0].Character;
+            t.Stocks = 1;
+            Assert.False(SPF.Step(e, 30));
+            t.Position = new Vector2(600, 3000);
+            Assert.True(SPF.Step(e));
         }
 
         [Fact]
