@@ -72,12 +72,20 @@ public class CSPFController
         m_PlayerIndex = index;
     }
 
-    /// <summary>Keeps last frame's actions and samples this frame's from the input state.</summary>
+    /// <summary>
+    /// Samples this frame's and last frame's actions from the input state, so a press that
+    /// another screen took while this one had no focus is no new press here.
+    /// </summary>
     public void Update(CInputState input)
     {
         int i = (int)m_PlayerIndex;
-        GamePadState pad = input.m_CurrentGamePadStates[i];
-        KeyboardState keys = m_PlayerIndex == PlayerIndex.One ? input.m_CurrentKeyboardStates[0] : new KeyboardState();
+        bool keyboard = m_PlayerIndex == PlayerIndex.One;
+        m_iLast = Sample(input.m_LastGamePadStates[i], keyboard ? input.m_LastKeyboardStates[0] : new KeyboardState());
+        m_iCurrent = Sample(input.m_CurrentGamePadStates[i], keyboard ? input.m_CurrentKeyboardStates[0] : new KeyboardState());
+    }
+
+    private static int Sample(GamePadState pad, KeyboardState keys)
+    {
         Vector2 stick = pad.ThumbSticks.Left;
 
         bool left = stick.X < -StickThreshold || pad.IsButtonDown(Buttons.DPadLeft) || keys.IsKeyDown(Keys.Left) || keys.IsKeyDown(Keys.A);
@@ -107,11 +115,10 @@ public class CSPFController
         Set(ref bits, EControllerAction.SpecialAttack, pad.IsButtonDown(Buttons.Y) || keys.IsKeyDown(Keys.L));
         Set(ref bits, EControllerAction.Block, pad.IsButtonDown(Buttons.B) || keys.IsKeyDown(Keys.I));
         Set(ref bits, EControllerAction.Jump, up);
-
-        Store(bits);
+        return bits;
     }
 
-    /// <summary>Keeps last frame's actions and takes the new ones. On the first sample the
+    /// <summary>Keeps last frame's actions and takes the new ones. On the first read the
     /// last ones are the same, so a button still held from an earlier screen is no press.</summary>
     private void Store(int bits)
     {

@@ -148,6 +148,12 @@ namespace Tests.Game
                 Assert.IsType<CCharSelectScreen>(game.Top);
                 Assert.True(Guide.IsTrialMode);
 
+                // Declining the prompt with Escape closes it alone: Olive stays picked.
+                game.Press(Keys.Enter);
+                game.Press(Keys.Escape);
+                Assert.IsType<CCharSelectScreen>(game.Top);
+                Assert.True(rDescription.Players[0].CharacterSelected);
+
                 Guide.SimulatePurchase();
                 game.Frames(2);
                 Assert.Equal(5, Entries(rMainMenu).Count);

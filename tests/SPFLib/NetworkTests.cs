@@ -86,6 +86,7 @@ namespace Tests.SPFLibTests
         {
             var input = new CScriptedInput { Keys = new[] { Keys.Enter } };
             input.Update();
+            input.Update();
             var local = new CSPFController(PlayerIndex.One);
             var remote = new CSPFController(PlayerIndex.One);
             local.Update(input);
