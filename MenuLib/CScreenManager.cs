@@ -19,7 +19,7 @@ namespace MenuLib
         private List<CGameScreen> m_ScreensToUpdate = new List<CGameScreen>();
         private bool m_bContentLoaded;
         private string m_strMusic;
-        private Song m_Song;
+        private Dictionary<string, Song> m_Songs = new Dictionary<string, Song>();
 
         /// <summary>The input read each frame and given to the top active screen.</summary>
         internal CInputState m_Input = new CInputState();
@@ -157,7 +157,8 @@ namespace MenuLib
 
         /// <summary>
         /// Plays a song over and over; the asset is an .ogg under the content folder.
-        /// Does nothing when that song already plays.
+        /// Does nothing when that song already plays. Each song is loaded once and kept, since
+        /// disposing one that the player may still stream spoils the next song's audio source.
         /// </summary>
         public void PlayMusic(string asset)
         {
@@ -166,15 +167,15 @@ namespace MenuLib
             {
                 return;
             }
-            string path = Path.Combine(AppContext.BaseDirectory, Game.Content.RootDirectory,
-                asset.Replace('\\', '/') + ".ogg");
-            Song song = Song.FromUri(asset, new Uri(Path.GetFullPath(path)));
-            MediaPlayer.Stop();
-            if (m_Song != null)
+            Song song;
+            if (!m_Songs.TryGetValue(asset, out song))
             {
-                m_Song.Dispose();
+                string path = Path.Combine(AppContext.BaseDirectory, Game.Content.RootDirectory,
+                    asset.Replace('\\', '/') + ".ogg");
+                song = Song.FromUri(asset, new Uri(Path.GetFullPath(path)));
+                m_Songs[asset] = song;
             }
-            m_Song = song;
+            MediaPlayer.Stop();
             m_strMusic = asset;
             MediaPlayer.IsRepeating = true;
             MediaPlayer.Volume = 1f;
