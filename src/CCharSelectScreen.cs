@@ -533,6 +533,9 @@ namespace Pajamorama
                 NetworkGamer rNetworkGamer;
 
                 gamer.ReceiveData(m_PacketReader, out rNetworkGamer);
+                // A packet from this machine's host was handled by the host's own screen.
+                if (rNetworkGamer.IsLocal)
+                    continue;
 
                 // Every host packet begins with its type, and the reads below must match what the
                 // host wrote for that type.

@@ -137,9 +137,9 @@ namespace Pajamorama
 		}
         private void UpdateNetworkSession(GameTime gameTime)
         {
-            m_NetworkSession.Update();
             // Returns early if the session was cleared while a Quit was being handled.
             if (m_NetworkSession == null) return;
+            m_NetworkSession.Update();
             foreach (LocalNetworkGamer gamer in m_NetworkSession.LocalGamers)
             {
                 // Start reading network packets.
@@ -154,6 +154,9 @@ namespace Pajamorama
                 NetworkGamer sender;
 
                 gamer.ReceiveData(m_PacketReader, out sender);
+                // A packet from this machine's host was handled by the host's own screen.
+                if (sender.IsLocal)
+                    continue;
                 // Every packet is expected to begin with its Int32 packet type; the rest of the
                 // packet is not read here.
                 EPacketTypes packetType = (EPacketTypes)m_PacketReader.ReadInt32();

@@ -186,6 +186,8 @@ namespace Pajamorama
         public override void UnloadContent()
         {
             m_Engine.Renderer.UnloadGraphicsContent();
+            // The session outlives this screen, so its handler is removed with the screen.
+            m_rNetworkSession.GamerLeft -= GamerLeft;
         }
 
         /// <summary>
@@ -483,6 +485,9 @@ namespace Pajamorama
 
                 NetworkGamer machineWhoSent;
                 gamer.ReceiveData(packetReader, out machineWhoSent);
+                // A packet from this machine's host was handled by the host's own screen.
+                if (machineWhoSent.IsLocal)
+                    continue;
 
                 // Every packet from the host starts with an Int32 EPacketTypes value. The fields
                 // after it must be read in the same order UpdateServer, GameOver and CSPFServer

@@ -472,6 +472,9 @@ namespace Pajamorama
 
 				// Write the data sent by the server to our network session.
 				gamer.ReceiveData(m_PacketReader, out rSender);
+				// A packet from this machine's host was handled by the host's own screen.
+				if (rSender.IsLocal == true)
+					continue;
 
 				// Every server packet starts with its type as an Int32, and each case must read
 				// its fields in the order the host wrote them.
