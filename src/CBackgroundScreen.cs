@@ -60,37 +60,37 @@ namespace Pajamorama
             SpriteFont menuFont = ScreenManager.MenuTitleFont;
 
             double t = gameTime.TotalGameTime.TotalSeconds;
-            // The dark grey layer uses the text scale of 1.45 by 1.4, drawn behind the coloured
+            // The dark grey layer is scaled 1.45 by 1.4 and drawn behind the coloured
             // layer, which is scaled 1.5 by 1.45.
             Color dropShadowColor = new Color(.156f, .156f, .156f, TransitionAlpha);
             string text = "Pajamorama";
 
             // Center the title horizontally, above the middle of the screen.
-            Vector2 dropShadowLocation = new Vector2(0f);
-            dropShadowLocation.X = 1.5f;
-            dropShadowLocation.Y = 1.45f;
+            Vector2 textScale = new Vector2(0f);
+            textScale.X = 1.5f;
+            textScale.Y = 1.45f;
             // Centring uses the measured width times the scale halved; the height is shifted up by
             // 1.4 times the scaled height so the title sits above the middle.
-            float shadowX = ScreenRect.Center.X - (menuFont.MeasureString(text) * dropShadowLocation / 2f).X;
-            float shadowY = ScreenRect.Center.Y - (menuFont.MeasureString(text) * dropShadowLocation).Y * 1.4f;
-            Vector2 shadowPosition = new Vector2(shadowX, shadowY);
+            float textX = ScreenRect.Center.X - (menuFont.MeasureString(text) * textScale / 2f).X;
+            float textY = ScreenRect.Center.Y - (menuFont.MeasureString(text) * textScale).Y * 1.4f;
+            Vector2 textPosition = new Vector2(textX, textY);
 
-            Vector2 textLocation = new Vector2(0f);
-            textLocation.X = 1.45f;
-            textLocation.Y = 1.4f;
-            float textX = ScreenRect.Center.X - (menuFont.MeasureString(text) * textLocation / 2f).X;
-            float textY = ScreenRect.Center.Y - (menuFont.MeasureString(text) * textLocation).Y * 1.4f;
-            Vector2 textPosition = new Vector2(textX,textY);
+            Vector2 dropShadowScale = new Vector2(0f);
+            dropShadowScale.X = 1.45f;
+            dropShadowScale.Y = 1.4f;
+            float shadowX = ScreenRect.Center.X - (menuFont.MeasureString(text) * dropShadowScale / 2f).X;
+            float shadowY = ScreenRect.Center.Y - (menuFont.MeasureString(text) * dropShadowScale).Y * 1.4f;
+            Vector2 shadowPosition = new Vector2(shadowX,shadowY);
             // Letters are drawn one by one and advanced by each letter's own scaled width, to
             // match the coloured pass below, which has to go per letter.
             for (int i = 0; i < text.Length; i++)
             {
                 string s = "" + text[i];
-                spriteBatch.DrawString(menuFont, s, textPosition,
+                spriteBatch.DrawString(menuFont, s, shadowPosition,
                                                 dropShadowColor, 0,
-                                                Vector2.Zero, textLocation,
+                                                Vector2.Zero, dropShadowScale,
                                                 SpriteEffects.None, 0);
-                textPosition.X += menuFont.MeasureString(s).X*textLocation.X;
+                shadowPosition.X += menuFont.MeasureString(s).X*dropShadowScale.X;
             }
             /////////RGB Text
             t = gameTime.TotalGameTime.TotalSeconds;
@@ -131,11 +131,11 @@ namespace Pajamorama
                 }
                 string s = "" + text[i];
 
-                spriteBatch.DrawString(menuFont, s, shadowPosition, FadeAlphaDuringTransition(textColor),
+                spriteBatch.DrawString(menuFont, s, textPosition, FadeAlphaDuringTransition(textColor),
                                                 0, Vector2.Zero,
-                                                dropShadowLocation,
+                                                textScale,
                                                 SpriteEffects.None, 0);
-                shadowPosition.X += menuFont.MeasureString(s).X * dropShadowLocation.X;
+                textPosition.X += menuFont.MeasureString(s).X * textScale.X;
             }
             String credits = "fennefen games  ";
             // The trailing spaces in the measured string leave a right margin, while the text
