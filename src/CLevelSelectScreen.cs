@@ -318,10 +318,8 @@ namespace Pajamorama
 			float fImageSize = fHeight * 0.75f;
 			float fShowWidth = fImageSize;
 
-			int yPos, centerXPos, xPos;
-			// Despite their names, xPos holds the top edge and yPos the left edge of the picture.
-			xPos = ScreenRect.Center.Y - (int)(fImageSize * 0.4f);
-			int rLeft = ScreenRect.Left;
+			int xPos, centerXPos, yPos;
+			yPos = ScreenRect.Center.Y - (int)(fImageSize * 0.4f);
 			centerXPos = ScreenRect.Center.X;
 
 			//--Handle the menu transition effect.
@@ -340,9 +338,9 @@ namespace Pajamorama
 			}
 
 			//--Compute the drawing rectangle.
-			yPos = centerXPos - (int)(fShowWidth * 0.5f);
+			xPos = centerXPos - (int)(fShowWidth * 0.5f);
 			Rectangle vBounds = new Rectangle();
-			vBounds.Location = new Point(yPos, xPos);
+			vBounds.Location = new Point(xPos, yPos);
 			vBounds.Height = (int)fImageSize;
 			vBounds.Width = (int)fShowWidth;
 			// BoardIndex must lie within the six loaded pictures, or this indexing throws.
