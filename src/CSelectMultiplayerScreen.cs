@@ -16,20 +16,20 @@ namespace Pajamorama
 			: base("Multi Player")
 		{
 			// Create our menu entries.
-			MenuLib.CMenuEntry pPlayOnlineMenuEntry = new MenuLib.CMenuEntry("Local");
-			MenuLib.CMenuEntry pSignInMenuEntry = new MenuLib.CMenuEntry("LIVE");
+			MenuLib.CMenuEntry pLocalMenuEntry = new MenuLib.CMenuEntry("Local");
+			MenuLib.CMenuEntry pLiveMenuEntry = new MenuLib.CMenuEntry("LIVE");
 			MenuLib.CMenuEntry pLinkMenuEntry = new MenuLib.CMenuEntry("System Link");
 			MenuLib.CMenuEntry pBackButtonMenuEntry = new MenuLib.CMenuEntry("Back");
 
 			// Hook up menu event handlers.
-			pPlayOnlineMenuEntry.Selected += LocalMenuEntrySelected;
-			pSignInMenuEntry.Selected += LiveMenuEntrySelected;
+			pLocalMenuEntry.Selected += LocalMenuEntrySelected;
+			pLiveMenuEntry.Selected += LiveMenuEntrySelected;
 			pLinkMenuEntry.Selected += SystemLinkMenuEntrySelected;
 			pBackButtonMenuEntry.Selected += OnCancel;
 
 			// Add entries to the menu.
-			MenuEntries.Add(pPlayOnlineMenuEntry);
-			MenuEntries.Add(pSignInMenuEntry);
+			MenuEntries.Add(pLocalMenuEntry);
+			MenuEntries.Add(pLiveMenuEntry);
 			MenuEntries.Add(pLinkMenuEntry);
 			MenuEntries.Add(pBackButtonMenuEntry);
 		}
