@@ -147,7 +147,6 @@ namespace Pajamorama
                                                                             PlayerIndex.One,
                                                                             gamer.Gamertag);
                                 content.Unload();
-                                matchedGamer = gamer;
                                 gamer.Tag = tag;
                                 break;
                             }
@@ -204,7 +203,7 @@ namespace Pajamorama
 
                 // The remaining time is captured before the timer advances, so each cue fires only
                 // on the frame its threshold is crossed, not on every frame below it.
-                float fPrevRemainging = m_CountdownTimer.RemainingTime();
+                float fPrevRemaining = m_CountdownTimer.RemainingTime();
                 m_CountdownTimer.Update(gameTime);
                 m_SendEngineNetworkUpdateTimer.Update(gameTime);
                 // The win is handled once, since GameOver is skipped after the game-over flag is
@@ -237,20 +236,20 @@ namespace Pajamorama
                         }
                     }
                 }
-                else if (fPrevRemainging >= 5.0f && m_CountdownTimer.RemainingTime() < 5.0f)
+                else if (fPrevRemaining >= 5.0f && m_CountdownTimer.RemainingTime() < 5.0f)
                 {
                     // Because this is an else-if chain, at most one cue plays per frame.
                     CAudioManager.PlayCue("three");
                 }
-                else if (fPrevRemainging >= 4.0f && m_CountdownTimer.RemainingTime() < 4.0f)
+                else if (fPrevRemaining >= 4.0f && m_CountdownTimer.RemainingTime() < 4.0f)
                 {
                     CAudioManager.PlayCue("two");
                 }
-                else if (fPrevRemainging >= 3.0f && m_CountdownTimer.RemainingTime() < 3.0f)
+                else if (fPrevRemaining >= 3.0f && m_CountdownTimer.RemainingTime() < 3.0f)
                 {
                     CAudioManager.PlayCue("one");
                 }
-                else if (fPrevRemainging >= 2.1f && m_CountdownTimer.RemainingTime() < 2.1f)
+                else if (fPrevRemaining >= 2.1f && m_CountdownTimer.RemainingTime() < 2.1f)
                 {
                     CAudioManager.PlayCue("pajamorama");
                 }
@@ -302,7 +301,6 @@ namespace Pajamorama
         /// </summary>
         private bool HandlePlayerInput(CInputState input, PlayerIndex playerIndex)
         {
-            KeyboardState keyboardState = input.m_CurrentKeyboardStates[(int)playerIndex];
             GamePadState gamepadState = input.m_CurrentGamePadStates[(int)playerIndex];
 
             // This pauses only when a pad that was connected is now disconnected, so a pad that
